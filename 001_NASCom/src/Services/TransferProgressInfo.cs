@@ -1,0 +1,3 @@
+namespace NASCom.Services;
+
+public readonly record struct TransferProgressInfo(long BytesTransferred, long TotalBytes);
