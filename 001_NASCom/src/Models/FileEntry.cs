@@ -15,7 +15,7 @@ public sealed class FileEntry
         : string.Format(Services.LocalizationService.T("FileType"), Path.GetExtension(Name).TrimStart('.').ToUpperInvariant());
     public string SizeDisplay => IsDirectory ? "" : FormatSize(Size);
 
-    static string FormatSize(long bytes)
+    public static string FormatSize(long bytes)
     {
         string[] units = { "B", "KB", "MB", "GB", "TB" };
         double value = bytes; int i = 0;

@@ -126,7 +126,7 @@ public static class LocalizationService
         {
             // A missing key or a missing value gives null. A value that is not a string also gives
             // null because of the "as" cast.
-            using var key = Registry.CurrentUser.OpenSubKey(@"Software\ZalbeDex\NASCom");
+            using var key = Registry.CurrentUser.OpenSubKey(@"Software\ZalbeDex IT\NASCom");
             return key?.GetValue("Language") as string;
         }
         catch
@@ -188,11 +188,39 @@ public static class LocalizationService
     }
 
     /// <summary>
-    /// Languages without an entry for a key here, for example "DisconnectNas" or "AppTitle" in de
-    /// and en, resolve through the German and English fallback in T.
+    /// Languages without an entry for a key here, for example "Upload" in fr, resolve through the
+    /// German and English fallback in T.
     /// </summary>
     static LocalizationService()
     {
+        Texts["de"]["AppTitle"] = "NASCom - NAS-Dateimanager";
+        Texts["en"]["AppTitle"] = "NASCom - NAS file manager";
+        Texts["de"]["DisconnectNas"] = "Trennen";
+        Texts["en"]["DisconnectNas"] = "Disconnect";
+        Texts["de"]["Up"] = "Nach oben";
+        Texts["en"]["Up"] = "Up";
+        Texts["de"]["NewFolder"] = "Neuer Ordner";
+        Texts["en"]["NewFolder"] = "New folder";
+        Texts["de"]["Rename"] = "Umbenennen";
+        Texts["en"]["Rename"] = "Rename";
+        Texts["de"]["Upload"] = "Hochladen →";
+        Texts["en"]["Upload"] = "Upload →";
+        Texts["de"]["Download"] = "← Herunterladen";
+        Texts["en"]["Download"] = "← Download";
+        Texts["de"]["MoveToNas"] = "Zum NAS verschieben →";
+        Texts["en"]["MoveToNas"] = "Move to NAS →";
+        Texts["de"]["MoveToPc"] = "← Zum PC verschieben";
+        Texts["en"]["MoveToPc"] = "← Move to PC";
+        Texts["de"]["ColumnName"] = "Name";
+        Texts["en"]["ColumnName"] = "Name";
+        Texts["de"]["ColumnType"] = "Typ";
+        Texts["en"]["ColumnType"] = "Type";
+        Texts["de"]["ColumnSize"] = "Größe";
+        Texts["en"]["ColumnSize"] = "Size";
+        Texts["de"]["ColumnModified"] = "Geändert";
+        Texts["en"]["ColumnModified"] = "Modified";
+        Texts["de"]["SelectFolder"] = "Bitte zuerst einen Zielordner öffnen.";
+        Texts["en"]["SelectFolder"] = "Open a destination folder first.";
         Texts["fr"]["DisconnectNas"] = "Déconnecter";
         Texts["es"]["DisconnectNas"] = "Desconectar";
         Texts["it"]["DisconnectNas"] = "Disconnetti";
