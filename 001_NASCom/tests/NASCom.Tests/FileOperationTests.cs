@@ -9,14 +9,6 @@ public sealed class FileOperationTests : IDisposable
 
     public void Dispose() => Directory.Delete(_root, recursive: true);
 
-    /// <summary>
-    /// Records each report as it is made; Progress&lt;T&gt; would post them to the thread pool.
-    /// </summary>
-    private sealed class Reports<T> : List<T>, IProgress<T>
-    {
-        public void Report(T value) => Add(value);
-    }
-
     [Fact]
     public async Task AFolderArrivesWithAllItsFilesAndReportsProgressPerFile()
     {
