@@ -167,9 +167,10 @@ internal sealed class Nas(StandInOptions options)
 
     private IResult CreateFolder(string parent, string name)
     {
+        var target = Path.Combine(Local(parent), name);
         if (!Directory.Exists(Local(parent))) throw new DsmError(408);
-        if (Path.Exists(Path.Combine(Local(parent), name))) throw new DsmError(414);
-        Directory.CreateDirectory(Path.Combine(Local(parent), name));
+        if (Path.Exists(target)) throw new DsmError(414);
+        Directory.CreateDirectory(target);
         return Ok(new { });
     }
 
