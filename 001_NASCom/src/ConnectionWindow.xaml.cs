@@ -68,10 +68,6 @@ public partial class ConnectionWindow : Window
             return;
         }
 
-        // The device token and the transfer method found earlier belong to the same account on
-        // the same NAS, so they are kept only for that one.
-        var sameAccount = string.Equals(_stored.Server, ServerBox.Text.Trim(), StringComparison.OrdinalIgnoreCase)
-                          && string.Equals(_stored.Username, UsernameBox.Text.Trim(), StringComparison.Ordinal);
         var settings = new NasConnectionSettings
         {
             Server = ServerBox.Text.Trim(),
@@ -79,10 +75,17 @@ public partial class ConnectionWindow : Window
             UseHttps = HttpsBox.IsChecked == true,
             AcceptUntrustedCertificate = CertificateBox.IsChecked == true,
             Username = UsernameBox.Text.Trim(),
-            Password = PasswordBox.Password,
-            DeviceId = sameAccount ? _stored.DeviceId : "",
-            PreferredTransferMethod = sameAccount ? _stored.PreferredTransferMethod : "FileStation"
+            Password = PasswordBox.Password
         };
+        // The device token and the transfer method found earlier belong to the same account on
+        // the same NAS, so they are kept only for that one.
+        var sameAccount = string.Equals(_stored.Server, settings.Server, StringComparison.OrdinalIgnoreCase)
+                          && string.Equals(_stored.Username, settings.Username, StringComparison.Ordinal);
+        if (sameAccount)
+        {
+            settings.DeviceId = _stored.DeviceId;
+            settings.PreferredTransferMethod = _stored.PreferredTransferMethod;
+        }
 
         var client = new SynologyClient(settings);
         try

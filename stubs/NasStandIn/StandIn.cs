@@ -176,10 +176,11 @@ internal sealed class Nas(StandInOptions options)
 
     private async Task<IResult> UploadAsync(IFormFile? file, string folder, bool createParents, bool overwrite)
     {
+        var local = Local(folder);
         if (file is null) throw new DsmError(400);
-        if (!Directory.Exists(Local(folder)) && !createParents) throw new DsmError(408);
-        Directory.CreateDirectory(Local(folder));
-        var target = Path.Combine(Local(folder), Path.GetFileName(file.FileName));
+        if (!Directory.Exists(local) && !createParents) throw new DsmError(408);
+        Directory.CreateDirectory(local);
+        var target = Path.Combine(local, Path.GetFileName(file.FileName));
         if (File.Exists(target) && !overwrite) throw new DsmError(414);
         await using var output = File.Create(target);
         await file.CopyToAsync(output);
