@@ -201,6 +201,8 @@ internal sealed class Nas(StandInOptions options)
         if (!header.StartsWith("Basic ", StringComparison.Ordinal) ||
             Encoding.UTF8.GetString(Convert.FromBase64String(header[6..])) != $"{options.User}:{options.Password}")
         {
+            // The refused body is read first, as a web server does, so the client hears the challenge.
+            await context.Request.Body.CopyToAsync(Stream.Null);
             context.Response.Headers.WWWAuthenticate = "Basic realm=\"NAS\"";
             return Results.Unauthorized();
         }

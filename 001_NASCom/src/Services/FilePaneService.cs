@@ -137,9 +137,13 @@ public static class FilePaneService
     private static async Task CopyDirectoryAsync(string source, string target, IProgress<double>? progress)
     {
         // Progress counts files, not bytes. With 3 files it reports 1/3, 2/3, then 1. An empty
-        // folder reports nothing, but the target folder is still created. Only subfolders that
-        // hold a file are recreated.
+        // folder reports nothing, but the target folder is still created, and so is every
+        // subfolder, empty ones too.
         Directory.CreateDirectory(target);
+        foreach (var directory in Directory.EnumerateDirectories(source, "*", SearchOption.AllDirectories))
+        {
+            Directory.CreateDirectory(Path.Combine(target, Path.GetRelativePath(source, directory)));
+        }
         var files = Directory.EnumerateFiles(source, "*", SearchOption.AllDirectories).ToArray();
         for (var i = 0; i < files.Length; i++)
         {

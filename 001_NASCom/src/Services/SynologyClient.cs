@@ -9,6 +9,7 @@ namespace NASCom.Services;
 
 public sealed class SynologyClient : IDisposable
 {
+    private static readonly TimeSpan RequestTimeout = TimeSpan.FromSeconds(30);
     private readonly HttpClient _httpClient;
     private readonly string _baseUrl;
     private string? _sid;
@@ -36,9 +37,11 @@ public sealed class SynologyClient : IDisposable
             handler.ServerCertificateCustomValidationCallback = (_, _, _, _) => true;
         }
 
+        // An upload's request lasts as long as its file takes to send; calls that wait for an answer
+        // set their own time limit.
         _httpClient = new HttpClient(handler)
         {
-            Timeout = TimeSpan.FromSeconds(30)
+            Timeout = Timeout.InfiniteTimeSpan
         };
     }
 
@@ -350,7 +353,8 @@ public sealed class SynologyClient : IDisposable
 
         string path = Uri.EscapeDataString(JsonSerializer.Serialize(new[] { remotePath }));
         string query = $"api=SYNO.FileStation.Download&version=2&method=download&path={path}&mode=download&_sid={Uri.EscapeDataString(_sid!)}{SynoTokenQuery()}";
-        using HttpResponseMessage response = await _httpClient.GetAsync($"{_baseUrl}?{query}", HttpCompletionOption.ResponseHeadersRead);
+        using var timeout = new CancellationTokenSource(RequestTimeout);
+        using HttpResponseMessage response = await _httpClient.GetAsync($"{_baseUrl}?{query}", HttpCompletionOption.ResponseHeadersRead, timeout.Token);
         response.EnsureSuccessStatusCode();
         if (response.Content.Headers.ContentType?.MediaType?.Contains("json", StringComparison.OrdinalIgnoreCase) == true)
         {
@@ -444,9 +448,10 @@ public sealed class SynologyClient : IDisposable
         string query = string.Join("&", parameters
             .Where(pair => !string.IsNullOrWhiteSpace(pair.Value))
             .Select(pair => $"{Uri.EscapeDataString(pair.Key)}={Uri.EscapeDataString(pair.Value)}"));
-        using HttpResponseMessage response = await _httpClient.GetAsync($"{_baseUrl}?{query}");
+        using var timeout = new CancellationTokenSource(RequestTimeout);
+        using HttpResponseMessage response = await _httpClient.GetAsync($"{_baseUrl}?{query}", timeout.Token);
         response.EnsureSuccessStatusCode();
-        return JsonDocument.Parse(await response.Content.ReadAsStringAsync());
+        return JsonDocument.Parse(await response.Content.ReadAsStringAsync(timeout.Token));
     }
 
     private string SynoTokenQuery()
@@ -461,7 +466,7 @@ public sealed class SynologyClient : IDisposable
             return;
         }
 
-        for (int attempt = 0; attempt < 20; attempt++)
+        while (true)
         {
             await Task.Delay(250);
             using JsonDocument status = await GetAsync(new Dictionary<string, string>

@@ -29,7 +29,7 @@ public static class TransferFallbackService
     {
         var handler = new HttpClientHandler { Credentials = new System.Net.NetworkCredential(s.Username, s.Password) };
         if (s.AcceptUntrustedCertificate) handler.ServerCertificateCustomValidationCallback = (_, _, _, _) => true;
-        using var http = new HttpClient(handler) { Timeout = TimeSpan.FromSeconds(30) };
+        using var http = new HttpClient(handler) { Timeout = Timeout.InfiniteTimeSpan };
         var remote = string.Join('/', remoteFolder.Trim('/').Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.EscapeDataString)) + "/" + Uri.EscapeDataString(Path.GetFileName(local));
         var fileStream = File.OpenRead(local);
         using var content = new StreamContent(new ProgressReadStream(fileStream, fileStream.Length, progress));

@@ -111,6 +111,23 @@ public sealed class NasJobsTests(StandInNas nas) : IClassFixture<StandInNas>, ID
     }
 
     [Fact]
+    public async Task AnUploadThatLastsLongerThanHalfAMinuteIsNotCutOff()
+    {
+        var viaFileStation = LocalFile("langsam.bin", 1_000_000);
+        var viaWebDav = LocalFile("langsam-webdav.bin", 1_000_000);
+        using var fileStation = await nas.SignedInClientAsync();
+        using var webDav = await nas.SignedInClientAsync();
+        webDav.Settings.PreferredTransferMethod = "WebDAV";
+
+        var methods = await Task.WhenAll(
+            TransferFallbackService.UploadAsync(fileStation, viaFileStation, "/daten", new Paced(TimeSpan.FromSeconds(32))),
+            TransferFallbackService.UploadAsync(webDav, viaWebDav, "/daten", new Paced(TimeSpan.FromSeconds(32))));
+
+        Assert.Equal(["FileStation", "WebDAV"], methods);
+        Assert.Equal(File.ReadAllBytes(viaWebDav), File.ReadAllBytes(Path.Combine(nas.Root, "daten", "langsam-webdav.bin")));
+    }
+
+    [Fact]
     public async Task ADownloadArrivesOnceAndNeverOverwrites()
     {
         File.WriteAllText(Path.Combine(nas.Root, "daten", "liste.txt"), "vom NAS");
