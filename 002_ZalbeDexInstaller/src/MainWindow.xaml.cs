@@ -183,10 +183,11 @@ public partial class MainWindow : Window
 
     private async Task RunOperationAsync(bool uninstall)
     {
-        SetBusy(true);
-        // Length - 2 is the progress page, the second-to-last entry in _installPages.
+        // Length - 2 is the progress page, the second-to-last entry in _installPages. The page is
+        // shown before SetBusy, since ShowInstallPage enables Next again.
         if (!uninstall) ShowInstallPage(_installPages.Length - 2);
         else { UninstallPage.Visibility = Visibility.Collapsed; ProgressPage.Visibility = Visibility.Visible; }
+        SetBusy(true);
         // Progress is created on the UI thread, so its callback is posted back to that thread.
         // This lets the engine report from background work while the controls are updated safely.
         var progress = new Progress<InstallerProgress>(value =>
@@ -322,10 +323,19 @@ public static class RegistryService
             DeleteSubKeyTree(localMachine, @"Software\Classes\" + extension, log);
         foreach (var protocol in InstallerConfig.ProtocolAssociations)
             DeleteSubKeyTree(localMachine, @"Software\Classes\" + protocol, log);
-        using var run = localMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);
-        // The false argument means an auto-run value that does not exist is skipped instead of
-        // throwing.
-        foreach (var valueName in InstallerConfig.AutoRunValueNames) run?.DeleteValue(valueName, false);
+        // Without admin rights the machine-wide Run key cannot be opened for writing; that is
+        // logged like a key that cannot be deleted, and the uninstall goes on.
+        try
+        {
+            using var run = localMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run", true);
+            // The false argument means an auto-run value that does not exist is skipped instead of
+            // throwing.
+            foreach (var valueName in InstallerConfig.AutoRunValueNames) run?.DeleteValue(valueName, false);
+        }
+        catch (Exception ex)
+        {
+            log.Write(@"Registry cleanup warning for Software\Microsoft\Windows\CurrentVersion\Run: " + ex.Message);
+        }
     }
 
     /// <summary>
