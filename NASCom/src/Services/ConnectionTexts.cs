@@ -1,7 +1,3 @@
-using System.Security;
-using System.Windows;
-using NASCom.Models;
-
 namespace NASCom.Services
 {
     /// <summary>

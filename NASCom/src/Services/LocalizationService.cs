@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.IO;
 using System.Text.Json;
-using System.Windows;
 using Microsoft.Win32;
 
 namespace NASCom.Services;
