@@ -41,9 +41,8 @@ public static class FileIconService
         var pseudo = isDirectory ? "folder" : string.IsNullOrWhiteSpace(Path.GetExtension(name)) ? "file" : Path.GetExtension(name);
         var attrs = isDirectory ? FileAttributeDirectory : FileAttributeNormal;
         var flags = ShgfiIcon | ShgfiSmallIcon | ShgfiUseFileAttributes;
-        var info = new ShFileInfo();
         // Either a zero return or a zero handle means there is no icon.
-        if (SHGetFileInfo(pseudo, attrs, out info, (uint)Marshal.SizeOf<ShFileInfo>(), flags) == IntPtr.Zero || info.hIcon == IntPtr.Zero)
+        if (SHGetFileInfo(pseudo, attrs, out var info, (uint)Marshal.SizeOf<ShFileInfo>(), flags) == IntPtr.Zero || info.hIcon == IntPtr.Zero)
             return null;
         try
         {
@@ -63,8 +62,7 @@ public static class FileIconService
     /// </summary>
     public static ImageSource? GetPathIcon(string path)
     {
-        var info = new ShFileInfo();
-        if (SHGetFileInfo(path, 0, out info, (uint)Marshal.SizeOf<ShFileInfo>(), ShgfiIcon | ShgfiSmallIcon) == IntPtr.Zero || info.hIcon == IntPtr.Zero)
+        if (SHGetFileInfo(path, 0, out var info, (uint)Marshal.SizeOf<ShFileInfo>(), ShgfiIcon | ShgfiSmallIcon) == IntPtr.Zero || info.hIcon == IntPtr.Zero)
             return null;
         try
         {
